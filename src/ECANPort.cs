@@ -152,6 +152,14 @@ namespace UtilTools
         public static extern SEND_STATUS ResetCAN(uint DeviceType, uint DeviceInd, uint CANInd);
         #endregion
 
+        //设备类型(USBCAN-II)、设备索引、CAN通道
+        public static uint DeviceType = 4;
+        public static uint DeviceIndex = 0;
+        public static uint CANID = 0;
+        public bool IsExtendedFormat = false;//是否使用扩展帧
+        public event Action<SEND_STATUS> StatesChanged;//CAN状态事件
+        private volatile bool IsOpen = false;
+
         //接收缓冲区        
         public bool EnableProc = true;//是否启动接收数据任务
         /// <summary>
@@ -198,8 +206,7 @@ namespace UtilTools
 
             this.SendARE = new AutoResetEvent(false);
 
-            // The constructor only stores these callbacks; it does not start SendProc or
-            // WaitReceive.
+            // The constructor only stores these callbacks; Open starts SendProc and WaitReceive.
             this.SendTimerCallback = (b) => { SendProc(b); };
 
             this.WaitARE = new AutoResetEvent(false);
@@ -207,9 +214,47 @@ namespace UtilTools
             this.WaitTimerCallback = (b) => { WaitReceive(); };
 
         }
-        
 
-        
+        /// <summary>
+        /// 打开设备、初始化并启动CAN，分配收发缓冲区，启动发送和接收线程
+        /// </summary>
+        public SEND_STATUS Open(INIT_CONFIG config) {
+            if(OpenDevice(DeviceType, DeviceIndex, 0) != SEND_STATUS.SEND_SUCCESS
+                || InitCAN(DeviceType, DeviceIndex, CANID, ref config) != SEND_STATUS.SEND_SUCCESS
+                || StartCAN(DeviceType, DeviceIndex, CANID) != SEND_STATUS.SEND_SUCCESS) {
+                return SEND_STATUS.SEND_FAIL;
+            }
+            RecBuffer = new CAN_OBJ[REC_MSG_BUF_MAX];
+            SendBuffer = new CAN_OBJ[SEND_MSG_BUF_MAX];
+            IsOpen = true;
+            new Thread(() => { SendTimerCallback(null); }) { IsBackground = true }.Start();
+            new Thread(() => { while(IsOpen) { WaitTimerCallback(null); } }) { IsBackground = true }.Start();
+            return SEND_STATUS.SEND_SUCCESS;
+        }
+
+        /// <summary>
+        /// 将一帧数据放入发送缓冲区
+        /// </summary>
+        public void Send(CAN_OBJ frame) {
+            SendBuffer[SendBufferHead] = frame;
+            SendBufferHead = (SendBufferHead + 1) % SEND_MSG_BUF_MAX;
+            SendARE.Set();
+        }
+
+        /// <summary>
+        /// 结束接收线程并关闭设备
+        /// </summary>
+        public SEND_STATUS Close() {
+            IsOpen = false;
+            return CloseDevice(DeviceType, DeviceIndex);
+        }
+
+        /// <summary>
+        /// 读取当前通道的CAN状态
+        /// </summary>
+        public static SEND_STATUS read_can_status() {
+            return ReadCanStatus(DeviceType, DeviceIndex, CANID, out CAN_STATUS status);
+        }
 
         private void ProcessRecBuffer(object b) {
             if(EnableProc == false) {
@@ -285,6 +330,7 @@ namespace UtilTools
 
                     // One frame goes out per Transmit call through this single-element array.
                     CAN_OBJ[] sendMsg = new CAN_OBJ[1];
+                    sendMsg[0].Data = new byte[8];
                     if(IsExtendedFormat == true)
                         MsgFormat = 0x80000000;
                     if(SendBuffer[SendBufferHead].ExternFlag == 1)

@@ -8,31 +8,41 @@ namespace UtilTools
         static EventBus instance;
         readonly Dictionary<string, EventHandler> handlers;
 
+        EventBus()
+        {
+            handlers = new Dictionary<string, EventHandler>();
+        }
+
         /// <summary>
-        /// Always returns null and never reads the instance field, so callers must check for null
-        /// before calling On, Emit or Off.
+        /// The one shared EventBus, created on first use.
         /// </summary>
         public static EventBus Dispatcher
         {
             get
             {
-                return null;
+                return instance ?? (instance = new EventBus());
             }
         }
 
         public void On(string evt, EventHandler handler)
         {
+            handlers.TryGetValue(evt, out var old);
+            handlers[evt] = old + handler;
         }
 
         /// <summary>
-        /// Does nothing: no handler is invoked and the arguments are ignored.
+        /// Calls every handler of evt with objs as the sender; a name with no handler does nothing.
         /// </summary>
         public void Emit(string evt, params object[] objs)
         {
+            if (handlers.TryGetValue(evt, out var handler))
+                handler?.Invoke(objs, EventArgs.Empty);
         }
 
         public void Off(string evt, EventHandler handler)
         {
+            if (handlers.TryGetValue(evt, out var old))
+                handlers[evt] = old - handler;
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.ComponentModel.DataAnnotations;
 using System.Data;
 using System.Globalization;
 using System.Linq;
@@ -255,6 +256,26 @@ namespace UtilTools
 
 
         #region 类型转换
+        /// <summary>
+        /// Object 转 String
+        /// </summary>
+        /// <param name="value">Object</param>
+        /// <returns></returns>
+        public static string ObjToString(this object value)
+        {
+            return value == null ? "" : value.ToString();
+        }
+
+        /// <summary>
+        /// Object 是否非空
+        /// </summary>
+        /// <param name="value">Object</param>
+        /// <returns></returns>
+        public static bool IsNotEmpty(this object value)
+        {
+            return value.ObjToString() != "";
+        }
+
         /// <summary>
         /// Object 转 Byte
         /// </summary>
@@ -510,13 +531,12 @@ namespace UtilTools
 
             string[,] pattern =
                 {
-                    {@"[拾佰仟万亿]", "@"},
                     {@"零(仟|佰|拾)", "0"},
                     {@"零(亿|万)", "@"},
                     {@"亿万", "亿"},
                     {@"零+", "0"},
                     {@"零(?=\.)", "0"},
-                    {@"^拾", "一拾"},
+                    {@"^拾", "1拾"},
                     {@"^一(?=万|亿)", ""},
                     {@"亿@万@", "亿"},
                     {@"零?\.", "."}
@@ -541,37 +561,35 @@ namespace UtilTools
                 tmp = Regex.Replace(tmp, pattern[i, 0], pattern[i, 1], RegexOptions.IgnoreCase);
             }
 
-            // Pieces around '@' are combined. A single piece is parsed as is. Otherwise the first
-            // two pieces are multiplied: a missing first piece gives the second, and a missing
-            // second piece multiplies the first by 10000. For example, 三万 becomes "3@" and gives
-            // 30000. Pieces after the second are ignored.
-            string[] tmparray = tmp.Split('@');
+            // 拾佰仟 scale the digit before them; 万 scales the part since the last 亿, 亿 all before it.
             try
             {
-                if (tmparray.Length == 1)
+                double section = 0, digit = 0;
+                result = 0;
+                foreach (char c in tmp)
                 {
-                    result = double.Parse(tmp);
-                }
-                else
-                {
-                    double first;
-                    if (double.TryParse(tmparray[0], out first))
+                    int pos = "拾佰仟".IndexOf(c);
+                    if (c >= '0' && c <= '9')
+                        digit = c - '0';
+                    else if (pos >= 0)
                     {
-                        double second;
-                        if (double.TryParse(tmparray[1], out second))
-                            result = first * second;
-                        else
-                            result = first * 10000;
+                        section += digit * Math.Pow(10, pos + 1);
+                        digit = 0;
+                    }
+                    else if (c == '万')
+                    {
+                        result += (section + digit) * 10000;
+                        section = digit = 0;
+                    }
+                    else if (c == '亿')
+                    {
+                        result = (result + section + digit) * 100000000;
+                        section = digit = 0;
                     }
                     else
-                    {
-                        double second;
-                        if (double.TryParse(tmparray[1], out second))
-                            result = second;
-                        else
-                            result = 10000;
-                    }
+                        throw new FormatException(c.ToString());
                 }
+                result += section + digit;
             }
             catch (Exception exc)
             {
@@ -590,12 +608,12 @@ namespace UtilTools
         public static string ToChinese(this decimal num)
         {
             string str;
-            const string f = "@";
+            const string f = "零";
 
             // Rounded to two decimal places; the loop walks this text from the right.
             str = num.ToString("f2");
             string dig = "零壹贰叁肆伍陆柒捌玖";
-            string unit = "万千佰拾亿千佰拾万千佰拾@角分";
+            string unit = "万仟佰拾亿仟佰拾万仟佰拾元@角分";
             string dst = "";
             int j = 0;
             for (int i = str.Length - 1; i >= 0; i--)
@@ -612,9 +630,8 @@ namespace UtilTools
                     int idx = c - 48;
                     if (idx >= 0 && idx < dig.Length)
                     {
-                        // A zero digit is written without its unit; the replacements below fold
-                        // runs of zeros.
-                        dst = dig[idx] + ((dig[idx] == '零') ? "" : unit[j].ToString(CultureInfo.InvariantCulture)) + dst;
+                        // A zero digit keeps its unit; the replacements below fold runs of zeros.
+                        dst = dig[idx] + unit[unit.Length - 1 - j].ToString(CultureInfo.InvariantCulture) + dst;
                     }
                 }
                 else
@@ -635,15 +652,17 @@ namespace UtilTools
             dst = Regex.Replace(dst, @"零佰零拾", f);
             dst = Regex.Replace(dst, @"零佰", f);
             dst = Regex.Replace(dst, @"零拾", f);
-            dst = Regex.Replace(dst, @"零角零分$", f);
-            dst = Regex.Replace(dst, @"零个", f);
-            dst = Regex.Replace(dst, @"零$", f);
-            dst = Regex.Replace(dst, @"拾零$", f);
-            dst = Regex.Replace(dst, @"亿万", f);
+            dst = Regex.Replace(dst, @"零角零分$", "");
+            dst = Regex.Replace(dst, @"零[角分]", f);
+            dst = Regex.Replace(dst, @"零$", "");
+            dst = Regex.Replace(dst, @"拾零$", "拾");
             dst = Regex.Replace(dst, @"零+", f);
-            dst = Regex.Replace(dst, @"零+万", f);
-            dst = Regex.Replace(dst, @"零+亿", f);
-            dst = Regex.Replace(dst, @"零亿", f);
+            dst = Regex.Replace(dst, @"零+万", "万");
+            dst = Regex.Replace(dst, @"零+亿", "亿");
+            dst = Regex.Replace(dst, @"零亿", "亿");
+            dst = Regex.Replace(dst, @"亿万", "亿");
+            dst = Regex.Replace(dst, @"零+元", "元");
+            dst = Regex.Replace(dst, @"^元零?", "");
             dst = Regex.Replace(dst, @"^壹拾", "拾");
             return dst;
         }
@@ -659,9 +678,12 @@ namespace UtilTools
             var leng = System.Convert.ToString(num).Length;
             for (int i = 1; i <= leng; i++)
             {
+                if (num % 10 != 0 || (i == 5 && num % 10000 != 0) || i == 9)
+                    szStr = ((i == 1) ? "" : ((i == 2) ? "十" : ((i == 3) ? "百" : ((i == 4) ? "千" : ((i == 5) ? "萬" :
+                     ((i == 6) ? "十" : ((i == 7) ? "百" : ((i == 8) ? "千" : ((i == 9) ? "億" : "十"))))))))) + szStr;
                 switch (num % 10)
                 {
-                    case 0: if (szStr.Length > 0)
+                    case 0: if (szStr.Length > 0 && "零萬億".IndexOf(szStr[0]) < 0)
                             szStr = "零" + szStr; break;
                     case 1: szStr = "一" + szStr; break;
                     case 2: szStr = "二" + szStr; break;
@@ -673,8 +695,6 @@ namespace UtilTools
                     case 8: szStr = "八" + szStr; break;
                     case 9: szStr = "九" + szStr; break;
                 }
-                szStr = ((i == 1) ? "" : ((i == 2) ? "十" : ((i == 3) ? "百" : ((i == 4) ? "千" : ((i == 5) ? "萬" :
-                 ((i == 6) ? "十" : ((i == 7) ? "百" : ((i == 8) ? "千" : ((i == 9) ? "億" : szStr))))))))) + szStr;
                 num = (num / 10);
             }
             return szStr;

@@ -16,8 +16,8 @@ namespace UtilTools {
 
 
 		/// <summary>
-		/// Every receive reuses this one buffer, sized at construction (4096 bytes by default), so
-		/// a handler that keeps the array sees it overwritten by the next read.
+		/// Every receive reuses this one buffer, sized at construction (4096 bytes by default);
+		/// OnReceive is handed a copy of the bytes read.
 		/// </summary>
 		private readonly byte[] BufferData;//收发数据缓存
 		private SocketAsyncEventArgs ReceiveEventArgs;
@@ -86,23 +86,22 @@ namespace UtilTools {
 				ReceiveEventArgs.SetBuffer(BufferData, 0, BufferData.Length);
 				ReceiveEventArgs.Completed += new EventHandler<SocketAsyncEventArgs>(Socket_Completed);
 			}
-			if(Socket != null && Socket.Connected) {
-				Socket.ReceiveAsync(ReceiveEventArgs);
+			// ReceiveAsync returns false when it completed at once; Completed is not raised then.
+			if(Socket != null && Socket.Connected && !Socket.ReceiveAsync(ReceiveEventArgs)) {
+				Socket_Completed(Socket, ReceiveEventArgs);
 			}
 		}
 		private void Socket_Completed(object b, SocketAsyncEventArgs e) {
 			if(e.LastOperation == SocketAsyncOperation.Receive) {
-				if(e.SocketError == SocketError.Success) {
-					if(e.BytesTransferred > 0) {
-						// The handler gets the whole buffer, not only the first BytesTransferred
-						// bytes.
-						OnReceive?.Invoke(Socket, e.Buffer);
-					}
-					// Any successful completion, even one with zero bytes, starts the next
-					// receive.
+				if(e.SocketError == SocketError.Success && e.BytesTransferred > 0) {
+					// The handler gets a copy of the BytesTransferred bytes only.
+					byte[] data = new byte[e.BytesTransferred];
+					Array.Copy(e.Buffer, e.Offset, data, 0, e.BytesTransferred);
+					OnReceive?.Invoke(Socket, data);
 					ReceiveAsync();
 				}
 				else {
+					// A zero-byte receive means the server closed the connection.
 					Close();
 				}
 			}

@@ -10,6 +10,9 @@ using System.Threading.Tasks;
 
 namespace UtilTools
 {
+    public delegate Task<WebApiSer.ApiResponse> ApiHandlerDelegate(HttpListenerContext context);
+    public delegate Task<WebApiSer.ApiResponse> ApiRequestHandler(HttpListenerContext context);
+
     public partial class WebApiSer
     {
         private int port;//监听端口
@@ -230,7 +233,7 @@ namespace UtilTools
                 .TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
             // Slashes are trimmed so Path.Combine does not take the request as a rooted path and
             // drop the root.
-            var path = Path.GetFullPath(Path.Combine(root, context.Request.Url.LocalPath.Trim('/').Replace("/", "\\")));
+            var path = Path.GetFullPath(Path.Combine(root, context.Request.Url.LocalPath.Trim('/').Replace('/', Path.DirectorySeparatorChar)));
             if (!string.Equals(path, root, StringComparison.OrdinalIgnoreCase)
                 && !path.StartsWith(root + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
             {
