@@ -174,6 +174,7 @@ namespace UtilTools
         public CAN_OBJ[] RecBuffer;
         public uint RecBufferHead;
         public uint RecBufferTail;
+        private readonly object RecLock = new object();
 
         //发送缓冲区
         public const int SEND_MSG_BUF_MAX = 10000;
@@ -197,9 +198,9 @@ namespace UtilTools
         private readonly TimerCallback WaitTimerCallback;
 
         public ECanPort() {
-            // Fires every 10 ms on the thread pool, so a pass longer than 10 ms can overlap the
-            // next one.
-            this.ReceiveTimer = new Timer(ProcessRecBuffer, null, 10, 10);
+            // Fires every 10 ms on the thread pool; a pass that starts while the previous one is
+            // still running is skipped.
+            this.ReceiveTimer = new Timer((b) => { if(Monitor.TryEnter(RecLock)) { try { ProcessRecBuffer(b); } finally { Monitor.Exit(RecLock); } } }, null, 10, 10);
 
             // Status is read 10 ms after construction and then every 2000 ms.
             this.ProcessTimer = new Timer((b) => { ReadStatus(); }, null, 10, 2000);
@@ -331,10 +332,6 @@ namespace UtilTools
                     // One frame goes out per Transmit call through this single-element array.
                     CAN_OBJ[] sendMsg = new CAN_OBJ[1];
                     sendMsg[0].Data = new byte[8];
-                    if(IsExtendedFormat == true)
-                        MsgFormat = 0x80000000;
-                    if(SendBuffer[SendBufferHead].ExternFlag == 1)
-                        MsgFormat = 0x80000000;
 
                     int count;
                     if(lockHead > SendBufferTail) {
@@ -358,6 +355,11 @@ namespace UtilTools
                                 SendBufferTail = 0;
                             }
 
+                            MsgFormat = 0x00000000;
+                            if(IsExtendedFormat == true)
+                                MsgFormat = 0x80000000;
+                            if(SendBuffer[SendBufferTail].ExternFlag == 1)
+                                MsgFormat = 0x80000000;
                             sendMsg[0].ID = MsgFormat + SendBuffer[SendBufferTail].ID;
                             // Always eight data bytes are copied and sent, whatever length the
                             // buffered frame holds.
@@ -369,7 +371,7 @@ namespace UtilTools
                             sendMsg[0].RemoteFlag = 0;
                             sendMsg[0].SendType = 0;
                             //CAN通讯标准
-                            if(IsExtendedFormat == true) {
+                            if(MsgFormat == 0x80000000) {
                                 sendMsg[0].ExternFlag = 1;
                             }
                             else {
@@ -387,7 +389,7 @@ namespace UtilTools
                             else {
                                 //将发送缓冲区的数据帧删除      
                                 SendBuffer[SendBufferTail] = new CAN_OBJ();
-                                SendBufferTail++;
+                                SendBufferTail = (SendBufferTail + 1) % SEND_MSG_BUF_MAX;
                                 result = SEND_STATUS.SEND_SUCCESS;
                             }
                         }
@@ -407,13 +409,14 @@ namespace UtilTools
             }
         }
         /// <summary>
-        /// Polls about every 1 ms for up to 2000 ms and stores at most one frame per call.
+        /// Polls about every 1 ms for up to 2000 ms, or until Close, and stores at most one frame per
+        /// call.
         /// </summary>
         private void WaitReceive() {
             DateTime oldTime = DateTime.Now; // 取得系统当前时间。
             while(true) {
                 Thread.Sleep(1);
-                if(oldTime.AddMilliseconds(2000) <= DateTime.Now) {
+                if(oldTime.AddMilliseconds(2000) <= DateTime.Now || !IsOpen) {
                     break;
                 }
                 try {
@@ -434,7 +437,8 @@ namespace UtilTools
                             while(ECanPort.Receive(DeviceType, DeviceIndex, CANID, out obj, 1, 0) != SEND_STATUS.READ_SUCCESS) {
                                 if(time0.AddMilliseconds(100) <= DateTime.Now) // 超时退出。
                                 {
-                                    break;
+                                    WaitARE.Dispose();
+                                    return;
                                 }
                                 else {
                                     Thread.Sleep(1);

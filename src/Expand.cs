@@ -22,7 +22,7 @@ namespace UtilTools
         /// <summary>
         /// 描述缓存
         /// </summary>
-        private static Hashtable DescriptionCache = new Hashtable();
+        private static Hashtable DescriptionCache = Hashtable.Synchronized(new Hashtable());
         private static Hashtable Cache
         {
             get
@@ -66,10 +66,10 @@ namespace UtilTools
         {
             Type enumType = value.GetType();
 
-            // Cached by enum type name and member name. Only values equal to a named member work:
-            // for any other value Enum.GetName gives null, and GetField throws
+            // Cached by enum type full name and member name. Only values equal to a named member
+            // work: for any other value Enum.GetName gives null, and GetField throws
             // ArgumentNullException.
-            string key = string.Format("{0}.{1}", enumType.Name, Enum.GetName(enumType, value));
+            string key = string.Format("{0}.{1}", enumType.FullName, Enum.GetName(enumType, value));
             string result = DescriptionCache[key] as string;
             if (null != result)
             {
@@ -180,14 +180,13 @@ namespace UtilTools
                 Type t = item.PropertyType;
                 if (t == typeof(int))
                 {
-                    // These tests read only the captured dictionary value, not p, so each
-                    // condition is the same for every element. An int must be above 0 and a string
-                    // must be non-empty.
-                    cur = exp.AndAlso(p => ObjToInt32(kv.Value, 0) > 0);
+                    // An int must be above 0 and a string must be non-empty, and the element's
+                    // property must equal it.
+                    cur = exp.AndAlso(p => ObjToInt32(kv.Value, 0) > 0 && (int)item.GetValue(p) == ObjToInt32(kv.Value, 0));
                 }
                 else if (t == typeof(string))
                 {
-                    cur = exp.AndAlso(p => !string.IsNullOrEmpty(kv.Value.ObjToString()));
+                    cur = exp.AndAlso(p => !string.IsNullOrEmpty(kv.Value.ObjToString()) && (string)item.GetValue(p) == kv.Value.ObjToString());
                 }
                 else break;
 
@@ -201,7 +200,7 @@ namespace UtilTools
         /// </summary>  
         public static Expression<Func<T, bool>> AndAlso<T>(this Expression<Func<T, bool>> exp1, Expression<Func<T, bool>> exp2)
         {
-            return Combine(exp1, exp2, Expression.And);
+            return Combine(exp1, exp2, Expression.AndAlso);
         }
 
         /// <summary>  
@@ -209,7 +208,7 @@ namespace UtilTools
         /// </summary>  
         public static Expression<Func<T, bool>> OrElse<T>(this Expression<Func<T, bool>> exp1, Expression<Func<T, bool>> exp2)
         {
-            return Combine(exp1, exp2, Expression.Or);
+            return Combine(exp1, exp2, Expression.OrElse);
         }
 
         private static Expression<Func<T, bool>> Combine<T>(this Expression<Func<T, bool>> left, Expression<Func<T, bool>> right, Func<Expression, Expression, BinaryExpression> merge)
@@ -225,8 +224,8 @@ namespace UtilTools
             // 创建并返回新的 Lambda 表达式。 
             Expression body1 = parameterModifier.Visit(left.Body);
             Expression body2 = rightModifier.Visit(right.Body);
-            // Expression.And and Expression.Or build the non-short-circuit & and | operators, so
-            // both sides are always evaluated when compiled.
+            // Expression.AndAlso and Expression.OrElse short-circuit: the right side is evaluated
+            // only when the left does not decide the result.
             Expression<Func<T, bool>> newLambda = Expression.Lambda<Func<T, bool>>(merge(body1, body2), param);
             return newLambda;
         }
@@ -741,22 +740,24 @@ namespace UtilTools
             // T needs a public parameterless constructor, or Activator throws.
             T model = Activator.CreateInstance<T>();
             //先判断datatable列名在model类中是否存在
-            var items = model.GetType().GetProperties().Where(item => dic.Keys.Contains(item.Name)
+            var items = model.GetType().GetProperties().Where(item => dic.Keys.Any(k => k.Replace("_", "").ToLower() == item.Name.Replace("_", "").ToLower()
+                || k == (item.GetCustomAttributes(typeof(DescriptionAttribute), false).FirstOrDefault() as DescriptionAttribute)?.Description)
                 || dic.Keys.Contains(item.GetCustomAttributes(typeof(KeyAttribute), false).FirstOrDefault().ObjToString()));
-            // A property qualifies by exact, case-sensitive name or through its KeyAttribute. If
+            // A property qualifies by the matching used below or through its KeyAttribute. If
             // none qualifies, the result is default(T), not an empty instance.
             if (items.Count() == 0)
                 return default(T);
 
             foreach (var item in items)
             {
-                var des = item.GetCustomAttributes(typeof(DescriptionAttribute), false).FirstOrDefault();
+                var des = item.GetCustomAttributes(typeof(DescriptionAttribute), false).FirstOrDefault() as DescriptionAttribute;
 
                 // Enumerable.FirstOrDefault on a dictionary returns a default pair with null Key
                 // and Value when nothing matches, so this nullable is never null. The Value null
                 // check is what skips unmatched keys and null values. Matching drops underscores
-                // from the key and ignores case, so "user_name" fills UserName.
-                KeyValuePair<string, object>? dicC = dic.FirstOrDefault(d => d.Key.Replace("_", "").ToLower() == item.Name.ToLower() || d.Key == des?.ToString());
+                // from the key and the name and ignores case, so "user_name" fills UserName; a key
+                // equal to the Description text also matches.
+                KeyValuePair<string, object>? dicC = dic.FirstOrDefault(d => d.Key.Replace("_", "").ToLower() == item.Name.Replace("_", "").ToLower() || d.Key == des?.Description);
                 if (dicC == null || dicC.Value.Value == null)
                     continue;
                 object value = null;
@@ -815,9 +816,9 @@ namespace UtilTools
                 }
                 else
                 {
-                    // Any other property type is given a string, so its setter must accept a
-                    // string or SetValue throws ArgumentException.
-                    value = Convert.ToString(dic[dicC.Value.Key]);
+                    // Any other property type is converted by SetValue below.
+                    model.SetValue(item, dic[dicC.Value.Key]);
+                    continue;
                 }
 
                 item.SetValue(model, value, null);
@@ -840,18 +841,19 @@ namespace UtilTools
             if (dic == null || dic.Count == 0)
                 return default(T);
             //先判断datatable列名在model类中是否存在
-            var items = model.GetType().GetProperties().Where(item => dic.Keys.Contains(item.Name)
+            var items = model.GetType().GetProperties().Where(item => dic.Keys.Any(k => k.Replace("_", "").ToLower() == item.Name.Replace("_", "").ToLower()
+                || k == (item.GetCustomAttributes(typeof(DescriptionAttribute), false).FirstOrDefault() as DescriptionAttribute)?.Description)
                 || dic.Keys.Contains(item.GetCustomAttributes(typeof(KeyAttribute), false).FirstOrDefault().ObjToString()));
             if (items.Count() == 0)
                 return default(T);
 
             foreach (var item in items)
             {
-                var des = item.GetCustomAttributes(typeof(DescriptionAttribute), false).FirstOrDefault();
+                var des = item.GetCustomAttributes(typeof(DescriptionAttribute), false).FirstOrDefault() as DescriptionAttribute;
 
                 // Same matching rule as the other overload: a missing match gives a default pair
                 // whose null Value skips the property.
-                KeyValuePair<string, object>? dicC = dic.FirstOrDefault(d => d.Key.Replace("_", "").ToLower() == item.Name.ToLower() || d.Key == des?.ToString());
+                KeyValuePair<string, object>? dicC = dic.FirstOrDefault(d => d.Key.Replace("_", "").ToLower() == item.Name.Replace("_", "").ToLower() || d.Key == des?.Description);
                 if (dicC == null || dicC.Value.Value == null)
                     continue;
                 object value = null;
@@ -905,7 +907,8 @@ namespace UtilTools
                 }
                 else
                 {
-                    value = Convert.ToString(dic[dicC.Value.Key]);
+                    model.SetValue(item, dic[dicC.Value.Key]);
+                    continue;
                 }
 
                 item.SetValue(model, value, null);
@@ -926,24 +929,23 @@ namespace UtilTools
                 return default(T);
             T model = Activator.CreateInstance<T>();
             //先判断datatable列名在model类中是否存在
-            var items = model.GetType().GetProperties().Where(item => dr.Table.Columns.Contains(item.Name)
+            var items = model.GetType().GetProperties().Where(item => dr.Table.Columns.Cast<DataColumn>().Any(d => d.ColumnName.Replace("_", "").ToLower() == item.Name.Replace("_", "").ToLower()
+                || d.ColumnName == (item.GetCustomAttributes(typeof(DescriptionAttribute), false).FirstOrDefault() as DescriptionAttribute)?.Description)
                 || dr.Table.Columns.Contains(item.GetCustomAttributes(typeof(KeyAttribute), false).FirstOrDefault().ObjToString()));
             if (items.Count() == 0)
                 return default(T);
 
             foreach (var item in items)
             {
-                var des = item.GetCustomAttributes(typeof(DescriptionAttribute), false).FirstOrDefault();
+                var des = item.GetCustomAttributes(typeof(DescriptionAttribute), false).FirstOrDefault() as DescriptionAttribute;
 
-                DataColumn dc = dr.Table.Columns.Cast<DataColumn>().FirstOrDefault(d => d.ColumnName.Replace("_", "").ToLower() == item.Name.ToLower() || d.ColumnName == des?.ToString());
+                DataColumn dc = dr.Table.Columns.Cast<DataColumn>().FirstOrDefault(d => d.ColumnName.Replace("_", "").ToLower() == item.Name.Replace("_", "").ToLower() || d.ColumnName == des?.Description);
                 if (dc == null)
                     continue;
                 #region 验证是否item存在
-                // The property is looked up again by the column's own name, ignoring case only. A
-                // column is therefore assigned only when its name equals a public instance
-                // property name apart from case, so a column like "user_name" matched to UserName
-                // above is skipped here.
-                PropertyInfo info = typeof(T).GetProperty(dc.ColumnName,
+                // The matched property is looked up again by its own name, so a column like
+                // "user_name" fills UserName.
+                PropertyInfo info = typeof(T).GetProperty(item.Name,
                                     BindingFlags.IgnoreCase |
                                     BindingFlags.Public |
                                     BindingFlags.Instance);
@@ -1031,7 +1033,11 @@ namespace UtilTools
             }
             else
             {
+                // The text is kept where the property takes it; otherwise the value itself when it
+                // fits, else the text through the type's converter.
                 obj = Convert.ToString(value);
+                if (!t.IsInstanceOfType(obj))
+                    obj = t.IsInstanceOfType(value) ? value : TypeDescriptor.GetConverter(t).ConvertFromString((string)obj);
             }
             model.GetType()
                 .GetProperty(info.Name)

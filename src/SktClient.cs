@@ -46,13 +46,16 @@ namespace UtilTools {
 				SocketAsyncEventArgs e = new SocketAsyncEventArgs();
 				e.SetBuffer(buffer, 0, buffer.Length);
 				e.Completed += (obj, b) => { SendCompleted(b); }; ;
-				Socket.SendAsync(e);
+				if(!Socket.SendAsync(e)) {
+					SendCompleted(e);
+				}
 			}
 		}
 		
 		public void Close() {
-			if(Socket != null && Socket.Connected) {
+			if(Socket != null) {
 				Socket.Close();
+				Socket = null;
 				OnClose?.Invoke();
 			}
 		}
@@ -73,10 +76,12 @@ namespace UtilTools {
 		//发送数据（客户端与服务器通讯方法完全一样）
 		private void SendCompleted(SocketAsyncEventArgs b) {
 			if(b.SocketError != SocketError.Success) {
-				// A failed send reconnects to the same Ip and Port, which replaces the Socket
-				// object.
+				// A failed send closes the socket and reconnects to the same Ip and Port, which
+				// replaces the Socket object.
+				Close();
 				Connect(Ip, Port);
 			}
+			b.Dispose();
 		}
 		//接收数据（客户端与服务器通讯方法完全一样）
 		private void ReceiveAsync() {
@@ -92,7 +97,8 @@ namespace UtilTools {
 			}
 		}
 		private void Socket_Completed(object b, SocketAsyncEventArgs e) {
-			if(e.LastOperation == SocketAsyncOperation.Receive) {
+			// A completion from a socket that was closed or replaced is ignored.
+			if(e.LastOperation == SocketAsyncOperation.Receive && b == Socket) {
 				if(e.SocketError == SocketError.Success && e.BytesTransferred > 0) {
 					// The handler gets a copy of the BytesTransferred bytes only.
 					byte[] data = new byte[e.BytesTransferred];

@@ -80,15 +80,17 @@ namespace UtilTools {
 		//Support functions
 		//─────────────────
 		private static ILog GetLogger() {
-			if(!IsInitialized) {
-				// Each appender takes its own level and everything above it, so an Error entry
-				// lands in the Debug, Info, Warn and Error folders alike.
-				BasicConfigurator.Configure(repository,
-					CreateAppender(Level.All, "logs\\Debug\\"),
-					CreateAppender(Level.Info, "logs\\Infos\\"),
-					CreateAppender(Level.Error, "logs\\Error\\"),
-					CreateAppender(Level.Warn, "logs\\Warns\\"));
-				IsInitialized = true;
+			lock(repository) {
+				if(!IsInitialized) {
+					// Each appender takes its own level and everything above it, so an Error entry
+					// lands in the Debug, Info, Warn and Error folders alike.
+					BasicConfigurator.Configure(repository,
+						CreateAppender(Level.All, "logs\\Debug\\"),
+						CreateAppender(Level.Info, "logs\\Infos\\"),
+						CreateAppender(Level.Error, "logs\\Error\\"),
+						CreateAppender(Level.Warn, "logs\\Warns\\"));
+					IsInitialized = true;
+				}
 			}
 			// Called from inside GetLogger, frame 2 is the public method, so the logger is named
 			// like "UtilTools.SysLog.Debug()".

@@ -307,7 +307,7 @@ namespace UtilTools
                 case ".doc":
                     return "application/msword";
                 case ".docx":
-                    return "application/msword";
+                    return "application/vnd.openxmlformats-officedocument.wordprocessingml.document";
                 case ".xls":
                     return "application/vnd.ms-excel";
                 case ".pdf":

@@ -32,6 +32,38 @@ namespace UtilTools.Tests
         }
 
         [Fact]
+        public void EachFrameKeepsItsOwnFormat()
+        {
+            using (var port = new ECanPort { EnableProc = false })
+            {
+                port.Open(new INIT_CONFIG());
+                var extended = Frame(0x1, 1);
+                extended.ExternFlag = 1;
+                port.Send(extended);
+                Assert.True(SpinWait.SpinUntil(() => port.RecBufferHead == 1, 5000));
+                port.Send(Frame(0x2, 2));
+                Assert.True(SpinWait.SpinUntil(() => port.RecBufferHead == 2, 5000));
+                Assert.Equal((0x80000001u, (byte)1), (port.RecBuffer[0].ID, port.RecBuffer[0].ExternFlag));
+                Assert.Equal((0x2u, (byte)0), (port.RecBuffer[1].ID, port.RecBuffer[1].ExternFlag));
+                port.Close();
+            }
+        }
+
+        [Fact]
+        public void SendRingIsEmptyAfterWrapping()
+        {
+            using (var port = new ECanPort { EnableProc = false })
+            {
+                port.Open(new INIT_CONFIG());
+                port.SendBufferHead = port.SendBufferTail = ECanPort.SEND_MSG_BUF_MAX - 1;
+                port.Send(Frame(0x3, 3));
+                Assert.True(SpinWait.SpinUntil(() => port.RecBufferHead == 1, 5000));
+                Assert.True(SpinWait.SpinUntil(() => port.SendBufferTail == port.SendBufferHead, 1000));
+                port.Close();
+            }
+        }
+
+        [Fact]
         public void StatusFollowsTheDevice()
         {
             Assert.Equal(SEND_STATUS.SEND_FAIL, ECanPort.read_can_status());

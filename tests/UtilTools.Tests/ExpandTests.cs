@@ -17,6 +17,22 @@ namespace UtilTools.Tests
             Green = 2
         }
 
+        public class Outer
+        {
+            public enum Color { [Description("蓝色")] Red = 1 }
+        }
+
+        public class Order
+        {
+            public long Number { get; set; }
+            public Guid Key { get; set; }
+            public float Rate { get; set; }
+            public DateTime? Paid { get; set; }
+            public string UserName { get; set; }
+            [Description("备注")]
+            public string Remark { get; set; }
+        }
+
         public class User
         {
             public int Id { get; set; }
@@ -42,6 +58,7 @@ namespace UtilTools.Tests
             Assert.Equal(new Dictionary<string, string> { ["1"] = "红色", ["2"] = "Green" }, Expand.ToStringDictionary<Color>());
             Assert.Equal(new Dictionary<int, string> { [1] = "红色", [2] = "Green" }, Expand.ToIntDictionary<Color>(null));
             Assert.Equal("Red", Expand.ToIntDictionary<Color>(e => e.ToString())[1]);
+            Assert.Equal("蓝色", Outer.Color.Red.GetDescription());
         }
 
         [Fact]
@@ -56,10 +73,10 @@ namespace UtilTools.Tests
             Assert.True(or(7));
             Assert.True(or(0));
 
-            var users = new[] { new User { Id = 1 }, new User { Id = 2 } };
-            var filled = new Dictionary<string, object> { ["id"] = 3, ["NAME"] = "tom", ["score"] = null };
-            var blank = new Dictionary<string, object> { ["id"] = 3, ["NAME"] = "", ["score"] = null };
-            Assert.Equal(2, users.Count(filled.ToLambda<User>().Compile()));
+            var users = new[] { new User { Id = 1, Name = "tom" }, new User { Id = 2, Name = "tom" } };
+            var filled = new Dictionary<string, object> { ["id"] = 2, ["NAME"] = "tom", ["score"] = null };
+            var blank = new Dictionary<string, object> { ["id"] = 2, ["NAME"] = "", ["score"] = null };
+            Assert.Equal(new[] { users[1] }, users.Where(filled.ToLambda<User>().Compile()));
             Assert.Equal(0, users.Count(blank.ToLambda<User>().Compile()));
         }
 
@@ -159,6 +176,17 @@ namespace UtilTools.Tests
             Assert.Same(kept, new Dictionary<string, object> { ["Name"] = "new" }.DicToModel(kept));
             Assert.Equal("new", kept.Name);
             Assert.Null(new Dictionary<string, object> { ["Other"] = 1 }.DicToModel<User>());
+
+            var order = new Dictionary<string, object> { ["user_name"] = "tom", ["备注"] = "note", ["Key"] = "0f8fad5b-d9cb-469f-a165-70867728950e" }.DicToModel<Order>();
+            Assert.Equal(("tom", "note", new Guid("0f8fad5b-d9cb-469f-a165-70867728950e")), (order.UserName, order.Remark, order.Key));
+
+            var orders = new DataTable();
+            orders.Columns.Add("Number", typeof(long));
+            orders.Columns.Add("Rate", typeof(float));
+            orders.Columns.Add("Paid", typeof(DateTime));
+            orders.Rows.Add(9000000000L, 1.5f, new DateTime(2024, 5, 6, 7, 8, 9, 123));
+            var row = orders.DataTableToModel<Order>()[0];
+            Assert.Equal((9000000000L, 1.5f, new DateTime(2024, 5, 6, 7, 8, 9, 123)), (row.Number, row.Rate, row.Paid.Value));
 
             var target = new User { Name = "keep" };
             target.SetValue(typeof(User).GetProperty("Id"), "12");

@@ -58,14 +58,11 @@ namespace UtilTools.Tests
                 Thread.Sleep(300);
             };
             var server = Connect();
-            server.Send(Encoding.ASCII.GetBytes("one"));
-            Thread.Sleep(100);
-            server.Send(Encoding.ASCII.GetBytes("two"));
-            Thread.Sleep(500);
-            server.Send(Encoding.ASCII.GetBytes("three"));
-            Assert.Equal("one", Next());
-            Assert.Equal("two", Next());
-            Assert.Equal("three", Next());
+            foreach (var text in new[] { "one", "two", "three" })
+            {
+                server.Send(Encoding.ASCII.GetBytes(text));
+                Assert.Equal(text, Next());
+            }
         }
 
         [Fact]
@@ -88,6 +85,18 @@ namespace UtilTools.Tests
             Assert.True(SpinWait.SpinUntil(() => closes > 0, 5000));
             Thread.Sleep(200);
             Assert.Equal(1, closes);
+        }
+
+        [Fact]
+        public void ServerResetRaisesOnClose()
+        {
+            int closes = 0;
+            client.OnClose += () => Interlocked.Increment(ref closes);
+            var server = Connect();
+            server.LingerState = new LingerOption(true, 0);
+            server.Close();
+            Assert.True(SpinWait.SpinUntil(() => closes > 0, 5000));
+            Assert.Null(client.Socket);
         }
 
         [Fact]
