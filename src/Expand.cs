@@ -728,6 +728,15 @@ namespace UtilTools
         }
 
         /// <summary>
+        /// 键名或列名去掉下划线后与属性名相同（不区分大小写），或等于属性的 Description
+        /// </summary>
+        private static bool IsMatch(PropertyInfo item, string name)
+        {
+            var des = item.GetCustomAttributes(typeof(DescriptionAttribute), false).FirstOrDefault() as DescriptionAttribute;
+            return name.Replace("_", "").ToLower() == item.Name.Replace("_", "").ToLower() || name == des?.Description;
+        }
+
+        /// <summary>
         /// Dictionary转Model
         /// </summary>
         /// <typeparam name="T"></typeparam>
@@ -740,8 +749,7 @@ namespace UtilTools
             // T needs a public parameterless constructor, or Activator throws.
             T model = Activator.CreateInstance<T>();
             //先判断datatable列名在model类中是否存在
-            var items = model.GetType().GetProperties().Where(item => dic.Keys.Any(k => k.Replace("_", "").ToLower() == item.Name.Replace("_", "").ToLower()
-                || k == (item.GetCustomAttributes(typeof(DescriptionAttribute), false).FirstOrDefault() as DescriptionAttribute)?.Description)
+            var items = model.GetType().GetProperties().Where(item => dic.Keys.Any(k => IsMatch(item, k))
                 || dic.Keys.Contains(item.GetCustomAttributes(typeof(KeyAttribute), false).FirstOrDefault().ObjToString()));
             // A property qualifies by the matching used below or through its KeyAttribute. If
             // none qualifies, the result is default(T), not an empty instance.
@@ -750,14 +758,12 @@ namespace UtilTools
 
             foreach (var item in items)
             {
-                var des = item.GetCustomAttributes(typeof(DescriptionAttribute), false).FirstOrDefault() as DescriptionAttribute;
-
                 // Enumerable.FirstOrDefault on a dictionary returns a default pair with null Key
                 // and Value when nothing matches, so this nullable is never null. The Value null
                 // check is what skips unmatched keys and null values. Matching drops underscores
                 // from the key and the name and ignores case, so "user_name" fills UserName; a key
                 // equal to the Description text also matches.
-                KeyValuePair<string, object>? dicC = dic.FirstOrDefault(d => d.Key.Replace("_", "").ToLower() == item.Name.Replace("_", "").ToLower() || d.Key == des?.Description);
+                KeyValuePair<string, object>? dicC = dic.FirstOrDefault(d => IsMatch(item, d.Key));
                 if (dicC == null || dicC.Value.Value == null)
                     continue;
                 object value = null;
@@ -841,19 +847,16 @@ namespace UtilTools
             if (dic == null || dic.Count == 0)
                 return default(T);
             //先判断datatable列名在model类中是否存在
-            var items = model.GetType().GetProperties().Where(item => dic.Keys.Any(k => k.Replace("_", "").ToLower() == item.Name.Replace("_", "").ToLower()
-                || k == (item.GetCustomAttributes(typeof(DescriptionAttribute), false).FirstOrDefault() as DescriptionAttribute)?.Description)
+            var items = model.GetType().GetProperties().Where(item => dic.Keys.Any(k => IsMatch(item, k))
                 || dic.Keys.Contains(item.GetCustomAttributes(typeof(KeyAttribute), false).FirstOrDefault().ObjToString()));
             if (items.Count() == 0)
                 return default(T);
 
             foreach (var item in items)
             {
-                var des = item.GetCustomAttributes(typeof(DescriptionAttribute), false).FirstOrDefault() as DescriptionAttribute;
-
                 // Same matching rule as the other overload: a missing match gives a default pair
                 // whose null Value skips the property.
-                KeyValuePair<string, object>? dicC = dic.FirstOrDefault(d => d.Key.Replace("_", "").ToLower() == item.Name.Replace("_", "").ToLower() || d.Key == des?.Description);
+                KeyValuePair<string, object>? dicC = dic.FirstOrDefault(d => IsMatch(item, d.Key));
                 if (dicC == null || dicC.Value.Value == null)
                     continue;
                 object value = null;
@@ -929,17 +932,14 @@ namespace UtilTools
                 return default(T);
             T model = Activator.CreateInstance<T>();
             //先判断datatable列名在model类中是否存在
-            var items = model.GetType().GetProperties().Where(item => dr.Table.Columns.Cast<DataColumn>().Any(d => d.ColumnName.Replace("_", "").ToLower() == item.Name.Replace("_", "").ToLower()
-                || d.ColumnName == (item.GetCustomAttributes(typeof(DescriptionAttribute), false).FirstOrDefault() as DescriptionAttribute)?.Description)
+            var items = model.GetType().GetProperties().Where(item => dr.Table.Columns.Cast<DataColumn>().Any(d => IsMatch(item, d.ColumnName))
                 || dr.Table.Columns.Contains(item.GetCustomAttributes(typeof(KeyAttribute), false).FirstOrDefault().ObjToString()));
             if (items.Count() == 0)
                 return default(T);
 
             foreach (var item in items)
             {
-                var des = item.GetCustomAttributes(typeof(DescriptionAttribute), false).FirstOrDefault() as DescriptionAttribute;
-
-                DataColumn dc = dr.Table.Columns.Cast<DataColumn>().FirstOrDefault(d => d.ColumnName.Replace("_", "").ToLower() == item.Name.Replace("_", "").ToLower() || d.ColumnName == des?.Description);
+                DataColumn dc = dr.Table.Columns.Cast<DataColumn>().FirstOrDefault(d => IsMatch(item, d.ColumnName));
                 if (dc == null)
                     continue;
                 #region 验证是否item存在
