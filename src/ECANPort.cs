@@ -200,19 +200,19 @@ namespace UtilTools
         public ECanPort() {
             // Fires every 10 ms on the thread pool; a pass that starts while the previous one is
             // still running is skipped.
-            this.ReceiveTimer = new Timer((b) => { if(Monitor.TryEnter(RecLock)) { try { ProcessRecBuffer(b); } finally { Monitor.Exit(RecLock); } } }, null, 10, 10);
+            this.ReceiveTimer = new Timer((state) => { if(Monitor.TryEnter(RecLock)) { try { ProcessRecBuffer(state); } finally { Monitor.Exit(RecLock); } } }, null, 10, 10);
 
             // Status is read 10 ms after construction and then every 2000 ms.
-            this.ProcessTimer = new Timer((b) => { ReadStatus(); }, null, 10, 2000);
+            this.ProcessTimer = new Timer((state) => { ReadStatus(); }, null, 10, 2000);
 
             this.SendARE = new AutoResetEvent(false);
 
             // The constructor only stores these callbacks; Open starts SendProc and WaitReceive.
-            this.SendTimerCallback = (b) => { SendProc(b); };
+            this.SendTimerCallback = (state) => { SendProc(state); };
 
             this.WaitARE = new AutoResetEvent(false);
 
-            this.WaitTimerCallback = (b) => { WaitReceive(); };
+            this.WaitTimerCallback = (state) => { WaitReceive(); };
 
         }
 
@@ -257,7 +257,7 @@ namespace UtilTools
             return ReadCanStatus(DeviceType, DeviceIndex, CANID, out CAN_STATUS status);
         }
 
-        private void ProcessRecBuffer(object b) {
+        private void ProcessRecBuffer(object state) {
             if(EnableProc == false) {
                 return;
             }
@@ -307,7 +307,7 @@ namespace UtilTools
                 StatesChanged(ECanPort.read_can_status());
             }
         }
-        private void SendProc(object b) {
+        private void SendProc(object state) {
             SEND_STATUS result = SEND_STATUS.SEND_SUCCESS;
             //工作在标准格式
             uint MsgFormat = 0x00000000;

@@ -38,14 +38,14 @@ namespace UtilTools {
 			Socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 			
 			//服务器端创建的IPEndPoint对象的IP地址和端口要一致
-			Socket.BeginConnect(GetEndPoint(ip, port), (b) => { ConnectCompleted(b); }, null);//开始连接
+			Socket.BeginConnect(GetEndPoint(ip, port), (ar) => { ConnectCompleted(ar); }, null);//开始连接
 		}
 
 		public void Send(byte[] buffer) {
 			if(Socket != null && Socket.Connected) {
 				SocketAsyncEventArgs e = new SocketAsyncEventArgs();
 				e.SetBuffer(buffer, 0, buffer.Length);
-				e.Completed += (obj, b) => { SendCompleted(b); }; ;
+				e.Completed += (sender, args) => { SendCompleted(args); };
 				if(!Socket.SendAsync(e)) {
 					SendCompleted(e);
 				}
@@ -61,12 +61,12 @@ namespace UtilTools {
 		}
 		//------客户端异步事件------
 		//连接服务器
-		private void ConnectCompleted(IAsyncResult b) {
+		private void ConnectCompleted(IAsyncResult ar) {
 			
 			try {
 				// EndConnect throws when the connection failed; that path reports false through
 				// OnConnect and never starts the receive loop.
-				Socket.EndConnect(b);
+				Socket.EndConnect(ar);
 				OnConnect?.Invoke(true, Ip, Port);
 				ReceiveAsync();
 			} catch(Exception e) {
@@ -74,14 +74,14 @@ namespace UtilTools {
 			}
 		}
 		//发送数据（客户端与服务器通讯方法完全一样）
-		private void SendCompleted(SocketAsyncEventArgs b) {
-			if(b.SocketError != SocketError.Success) {
+		private void SendCompleted(SocketAsyncEventArgs e) {
+			if(e.SocketError != SocketError.Success) {
 				// A failed send closes the socket and reconnects to the same Ip and Port, which
 				// replaces the Socket object.
 				Close();
 				Connect(Ip, Port);
 			}
-			b.Dispose();
+			e.Dispose();
 		}
 		//接收数据（客户端与服务器通讯方法完全一样）
 		private void ReceiveAsync() {
@@ -96,9 +96,9 @@ namespace UtilTools {
 				Socket_Completed(Socket, ReceiveEventArgs);
 			}
 		}
-		private void Socket_Completed(object b, SocketAsyncEventArgs e) {
+		private void Socket_Completed(object sender, SocketAsyncEventArgs e) {
 			// A completion from a socket that was closed or replaced is ignored.
-			if(e.LastOperation == SocketAsyncOperation.Receive && b == Socket) {
+			if(e.LastOperation == SocketAsyncOperation.Receive && sender == Socket) {
 				if(e.SocketError == SocketError.Success && e.BytesTransferred > 0) {
 					// The handler gets a copy of the BytesTransferred bytes only.
 					byte[] data = new byte[e.BytesTransferred];
@@ -112,10 +112,10 @@ namespace UtilTools {
 				}
 			}
 		}
-		private IPEndPoint GetEndPoint(string b, int e) {
+		private IPEndPoint GetEndPoint(string ip, int port) {
 			// IPAddress.Parse accepts only literal addresses; a host name throws FormatException.
-			IPAddress address = IPAddress.Parse(b);
-			IPEndPoint endPoint = new IPEndPoint(address, e);
+			IPAddress address = IPAddress.Parse(ip);
+			IPEndPoint endPoint = new IPEndPoint(address, port);
 			return endPoint;
 		}
 	}
