@@ -312,7 +312,6 @@ namespace UtilTools
             //工作在标准格式
             uint MsgFormat = 0x00000000;
             //每次发送一个数据，占一个缓冲的位置，发送完毕缓冲区 会自动清空。     
-            CAN_OBJ mySendMsg = new CAN_OBJ();
             try {
                 #region 发送数据         
                 // Runs until an exception; while the ring is empty it blocks on SendARE, so

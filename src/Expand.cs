@@ -42,8 +42,7 @@ namespace UtilTools
         {
             // Enum.Parse accepts any numeric text, even a number with no member. TEnum must be an
             // enum type, or Parse throws ArgumentException.
-            var b = ((Enum)Enum.Parse(typeof(TEnum), key.ToString())).GetDescription();
-            return b;
+            return ((Enum)Enum.Parse(typeof(TEnum), key.ToString())).GetDescription();
         }
 
         /// <summary>  
@@ -75,7 +74,6 @@ namespace UtilTools
             {
                 return result;
             }
-            result = null;
 
             FieldInfo fieldinfo = enumType.GetField(Enum.GetName(enumType, value));
             if (fieldinfo != null)
@@ -109,17 +107,14 @@ namespace UtilTools
         /// <returns></returns>
         public static Dictionary<string, string> ToStringDictionary<TEnum>()
         {
-            var type = typeof(TEnum);
-            return ToStringDictionary(type);
+            return ToStringDictionary(typeof(TEnum));
         }
         private static Dictionary<string, string> ToStringDictionary(Type enumType)
         {
-            var dic = new Dictionary<string, string>();
             // ToDictionary throws ArgumentException when two members share a value, since both
             // give the same key. Convert.ToInt32 throws OverflowException for values outside the
             // int range.
-            dic = Enum.GetValues(enumType).Cast<Enum>().ToDictionary(e => Convert.ToInt32(e) + "", e => e.GetDescription());
-            return dic;
+            return Enum.GetValues(enumType).Cast<Enum>().ToDictionary(e => Convert.ToInt32(e) + "", e => e.GetDescription());
         }
         private static Dictionary<string, string> ToStringDictionary2(Type enumType)
         {
@@ -461,7 +456,7 @@ namespace UtilTools
             // Inverse of ToStamp: 1 gives 1970-01-01 at midnight. A call with only the receiver
             // binds here, not to the overload with optional isNull, so the nullable form needs
             // isNull passed.
-            return new DateTime(1970, 1, 1).AddDays((double)(timestamp - 1));
+            return new DateTime(1970, 1, 1).AddDays(timestamp - 1);
         }
 
         /// <summary>
@@ -475,7 +470,7 @@ namespace UtilTools
             // With isNull false, 0 is not special and gives 1969-12-31.
             if (timestamp == 0 && isNull)
                 return null;
-            return new DateTime(1970, 1, 1).AddDays((double)(timestamp - 1));
+            return new DateTime(1970, 1, 1).AddDays(timestamp - 1);
         }
 
         /// <summary>

@@ -114,9 +114,7 @@ namespace UtilTools {
 		}
 		private IPEndPoint GetEndPoint(string ip, int port) {
 			// IPAddress.Parse accepts only literal addresses; a host name throws FormatException.
-			IPAddress address = IPAddress.Parse(ip);
-			IPEndPoint endPoint = new IPEndPoint(address, port);
-			return endPoint;
+			return new IPEndPoint(IPAddress.Parse(ip), port);
 		}
 	}
 }
