@@ -725,10 +725,11 @@ namespace UtilTools
         /// <summary>
         /// 键名或列名去掉下划线后与属性名相同（不区分大小写），或等于属性的 Description
         /// </summary>
-        private static bool IsMatch(PropertyInfo item, string name)
+        private static Func<string, bool> IsMatch(PropertyInfo item)
         {
             var des = item.GetCustomAttributes(typeof(DescriptionAttribute), false).FirstOrDefault() as DescriptionAttribute;
-            return name.Replace("_", "").ToLower() == item.Name.Replace("_", "").ToLower() || name == des?.Description;
+            var propName = item.Name.Replace("_", "").ToLower();
+            return name => name.Replace("_", "").ToLower() == propName || name == des?.Description;
         }
 
         /// <summary>
@@ -744,7 +745,7 @@ namespace UtilTools
             // T needs a public parameterless constructor, or Activator throws.
             T model = Activator.CreateInstance<T>();
             //先判断datatable列名在model类中是否存在
-            var items = model.GetType().GetProperties().Where(item => dic.Keys.Any(k => IsMatch(item, k))
+            var items = model.GetType().GetProperties().Where(item => dic.Keys.Any(IsMatch(item))
                 || dic.Keys.Contains(item.GetCustomAttributes(typeof(KeyAttribute), false).FirstOrDefault().ObjToString()));
             // A property qualifies by the matching used below or through its KeyAttribute. If
             // none qualifies, the result is default(T), not an empty instance.
@@ -758,7 +759,8 @@ namespace UtilTools
                 // check is what skips unmatched keys and null values. Matching drops underscores
                 // from the key and the name and ignores case, so "user_name" fills UserName; a key
                 // equal to the Description text also matches.
-                KeyValuePair<string, object>? dicC = dic.FirstOrDefault(d => IsMatch(item, d.Key));
+                var isMatch = IsMatch(item);
+                KeyValuePair<string, object>? dicC = dic.FirstOrDefault(d => isMatch(d.Key));
                 if (dicC == null || dicC.Value.Value == null)
                     continue;
                 object value = null;
@@ -842,7 +844,7 @@ namespace UtilTools
             if (dic == null || dic.Count == 0)
                 return default(T);
             //先判断datatable列名在model类中是否存在
-            var items = model.GetType().GetProperties().Where(item => dic.Keys.Any(k => IsMatch(item, k))
+            var items = model.GetType().GetProperties().Where(item => dic.Keys.Any(IsMatch(item))
                 || dic.Keys.Contains(item.GetCustomAttributes(typeof(KeyAttribute), false).FirstOrDefault().ObjToString()));
             if (items.Count() == 0)
                 return default(T);
@@ -851,7 +853,8 @@ namespace UtilTools
             {
                 // Same matching rule as the other overload: a missing match gives a default pair
                 // whose null Value skips the property.
-                KeyValuePair<string, object>? dicC = dic.FirstOrDefault(d => IsMatch(item, d.Key));
+                var isMatch = IsMatch(item);
+                KeyValuePair<string, object>? dicC = dic.FirstOrDefault(d => isMatch(d.Key));
                 if (dicC == null || dicC.Value.Value == null)
                     continue;
                 object value = null;
@@ -927,14 +930,15 @@ namespace UtilTools
                 return default(T);
             T model = Activator.CreateInstance<T>();
             //先判断datatable列名在model类中是否存在
-            var items = model.GetType().GetProperties().Where(item => dr.Table.Columns.Cast<DataColumn>().Any(d => IsMatch(item, d.ColumnName))
+            var items = model.GetType().GetProperties().Where(item => dr.Table.Columns.Cast<DataColumn>().Select(d => d.ColumnName).Any(IsMatch(item))
                 || dr.Table.Columns.Contains(item.GetCustomAttributes(typeof(KeyAttribute), false).FirstOrDefault().ObjToString()));
             if (items.Count() == 0)
                 return default(T);
 
             foreach (var item in items)
             {
-                DataColumn dc = dr.Table.Columns.Cast<DataColumn>().FirstOrDefault(d => IsMatch(item, d.ColumnName));
+                var isMatch = IsMatch(item);
+                DataColumn dc = dr.Table.Columns.Cast<DataColumn>().FirstOrDefault(d => isMatch(d.ColumnName));
                 if (dc == null)
                     continue;
                 #region 验证是否item存在
